@@ -33,10 +33,7 @@ namespace DG.Tweening
         {
             foreach (Tween t in active.ToArray())
             {
-                if (active.Contains(t))
-                {
-                    t.Step(deltaTime);
-                }
+                t.Step(deltaTime);
             }
         }
     }
