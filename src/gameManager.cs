@@ -564,7 +564,7 @@ public class gameManager : MonoBehaviour
             Quaternion.identity);
         sfx.SetParent(coinUIFxSpawnLoc[coinSpawnLocIndex]);
         sfx.localScale = new Vector3(1, 1, 1);
-        sfx.GetChild(0).GetComponent<TextMeshProUGUI>().text = "+ " + amount;
+        sfx.GetChild(0).GetComponent<TextMeshProUGUI>().text = "- " + amount;
 
         while (prevScore > coin)
         {
@@ -726,6 +726,13 @@ public class gameManager : MonoBehaviour
         RenderTexture renderTexture = new RenderTexture(1024, 1024, 24);
 
         _cam.GetComponent<Camera>().targetTexture = renderTexture;
+        // The previous capture and the sprite made from it are freed before a new one is taken.
+        if (_screenShot != null)
+        {
+            Destroy(shareBtnImage.sprite);
+            Destroy(_screenShot);
+        }
+
         _screenShot = new Texture2D(1024, 1024, TextureFormat.RGB24, false);
         _cam.GetComponent<Camera>().Render();
         // ReadPixels reads from the active render texture, so it has to be set before the read and
