@@ -121,8 +121,7 @@ public class gameManager : MonoBehaviour
         if (equippedCar == 0)
         {
             boughtCarList.Remove(0);
-            int random = boughtCarList[UnityEngine.Random.Range(0, boughtCarList.Count)];
-            equippedCar = random;
+            equippedCar = boughtCarList[UnityEngine.Random.Range(0, boughtCarList.Count)];
         }
 
         // The box is offered only when the player can afford its 200-coin price and at least one
@@ -744,8 +743,7 @@ public class gameManager : MonoBehaviour
         _cam.GetComponent<Camera>().targetTexture = null;
         RenderTexture.active = null;
         Destroy(renderTexture);
-        var img = Sprite.Create(_screenShot, new Rect(0f, 0f, 1024, 1024), new Vector2(0f, 0f));
-        shareBtnImage.sprite = img;
+        shareBtnImage.sprite = Sprite.Create(_screenShot, new Rect(0f, 0f, 1024, 1024), new Vector2(0f, 0f));
         shareCanvas.SetActive(false);
         _cam.transform.localPosition = Vector3.zero;
     }
