@@ -639,11 +639,11 @@ public class gameManager : MonoBehaviour
     {
         // The countdown uses real time because the time scale is still 0 while it runs; 1.5 s in
         // total.
-        resumeLabel.text = 3 + string.Empty;
+        resumeLabel.text = "3";
         yield return new WaitForSecondsRealtime(0.5f);
-        resumeLabel.text = 2 + string.Empty;
+        resumeLabel.text = "2";
         yield return new WaitForSecondsRealtime(0.5f);
-        resumeLabel.text = 1 + string.Empty;
+        resumeLabel.text = "1";
         yield return new WaitForSecondsRealtime(0.5f);
         Time.timeScale = 1;
         resumePanel.SetActive(false);
