@@ -448,10 +448,10 @@ public class gameManager : MonoBehaviour
             // bonus amounts.
             if (amount != 1)
             {
-                Transform sfx = PoolBoss.SpawnInPool(scoreFx, scoreFxSpawnLoc.position, Quaternion.identity);
-                sfx.SetParent(scoreFxSpawnLoc);
-                sfx.localScale = new Vector3(1, 1, 1);
-                sfx.GetChild(0).GetComponent<TextMeshProUGUI>().text = "+ " + amount;
+                Transform popup = PoolBoss.SpawnInPool(scoreFx, scoreFxSpawnLoc.position, Quaternion.identity);
+                popup.SetParent(scoreFxSpawnLoc);
+                popup.localScale = new Vector3(1, 1, 1);
+                popup.GetChild(0).GetComponent<TextMeshProUGUI>().text = "+ " + amount;
             }
 
             while (prevScore < score)
@@ -501,7 +501,7 @@ public class gameManager : MonoBehaviour
     {
         // The total is saved before the count-up animation, so the stored value is correct even if
         // the coroutine stops early.
-        int prevScore = coin;
+        int prevCoin = coin;
         coin += amount;
         ES2.Save(coin, "coin");
         challengeManagerScript.saveProgress(2, amount);
@@ -518,26 +518,26 @@ public class gameManager : MonoBehaviour
         }
 
         yield return new WaitForSeconds(0.25f);
-        Transform sfx = PoolBoss.SpawnInPool(coinUIFx, coinUIFxSpawnLoc[coinSpawnLocIndex].position,
+        Transform popup = PoolBoss.SpawnInPool(coinUIFx, coinUIFxSpawnLoc[coinSpawnLocIndex].position,
             Quaternion.identity);
-        sfx.SetParent(coinUIFxSpawnLoc[coinSpawnLocIndex]);
-        sfx.localScale = new Vector3(1, 1, 1);
-        sfx.GetChild(0).GetComponent<TextMeshProUGUI>().text = "+ " + amount;
+        popup.SetParent(coinUIFxSpawnLoc[coinSpawnLocIndex]);
+        popup.localScale = new Vector3(1, 1, 1);
+        popup.GetChild(0).GetComponent<TextMeshProUGUI>().text = "+ " + amount;
 
-        while (prevScore < coin)
+        while (prevCoin < coin)
         {
             yield return new WaitForSeconds(0.01f);
-            prevScore++;
+            prevCoin++;
             foreach (TextMeshProUGUI t in coinLabel)
             {
-                t.text = prevScore + string.Empty;
+                t.text = prevCoin + string.Empty;
             }
         }
     }
 
     public IEnumerator subCoin(int amount)
     {
-        int prevScore = coin;
+        int prevCoin = coin;
         coin -= amount;
         ES2.Save(coin, "coin");
         // At 200 coins or more the box can still be bought, so the shop hint is hidden only when
@@ -559,19 +559,19 @@ public class gameManager : MonoBehaviour
             }
         }
 
-        Transform sfx = PoolBoss.SpawnInPool(coinUIFx, coinUIFxSpawnLoc[coinSpawnLocIndex].position,
+        Transform popup = PoolBoss.SpawnInPool(coinUIFx, coinUIFxSpawnLoc[coinSpawnLocIndex].position,
             Quaternion.identity);
-        sfx.SetParent(coinUIFxSpawnLoc[coinSpawnLocIndex]);
-        sfx.localScale = new Vector3(1, 1, 1);
-        sfx.GetChild(0).GetComponent<TextMeshProUGUI>().text = "- " + amount;
+        popup.SetParent(coinUIFxSpawnLoc[coinSpawnLocIndex]);
+        popup.localScale = new Vector3(1, 1, 1);
+        popup.GetChild(0).GetComponent<TextMeshProUGUI>().text = "- " + amount;
 
-        while (prevScore > coin)
+        while (prevCoin > coin)
         {
             yield return new WaitForSeconds(0.01f);
-            prevScore--;
+            prevCoin--;
             foreach (TextMeshProUGUI t in coinLabel)
             {
-                t.text = prevScore + string.Empty;
+                t.text = prevCoin + string.Empty;
             }
         }
     }
