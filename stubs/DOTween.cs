@@ -240,9 +240,8 @@ namespace DG.Tweening
             return new Tween(duration, () =>
             {
                 Color s = target.color;
-                Color e = endValue;
-                return t => target.color = new Color(s.r + (e.r - s.r) * t, s.g + (e.g - s.g) * t, s.b + (e.b - s.b) * t,
-                    s.a + (e.a - s.a) * t);
+                return t => target.color = new Color(s.r + (endValue.r - s.r) * t, s.g + (endValue.g - s.g) * t,
+                    s.b + (endValue.b - s.b) * t, s.a + (endValue.a - s.a) * t);
             });
         }
 

@@ -209,9 +209,9 @@ namespace UnityEngine
             GameObject copy = new GameObject(name) { active = active };
             foreach (Component c in components.Skip(1))
             {
-                Component k = c.Clone();
-                k.gameObject = copy;
-                copy.components.Add(k);
+                Component clone = c.Clone();
+                clone.gameObject = copy;
+                copy.components.Add(clone);
             }
 
             for (int i = 0; i < transform.childCount; i++)

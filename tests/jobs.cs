@@ -9,8 +9,8 @@ using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-// One test a job of shared/JOBS.md, through gameManager in the scene that the host builds, then the
-// rules that the jobs rest on. Each test has its own save folder and a fresh scene.
+// One test a job of gameManager, through the scene that the host builds, then the rules that the jobs
+// rest on. Each test has its own save folder and a fresh scene.
 public class jobs
 {
     private gameManager gm;
